@@ -417,6 +417,26 @@ val = -128
             this.UpdateAudio(soundPointer);
         }
 
+        private unsafe void RenderFrame(Emu.Bitmap* bitmap)
+        {
+            GL.BindTexture(TextureTarget.Texture2D, this.texture);
+            GL.TexSubImage2D(TextureTarget.Texture2D, 0, 0, 0, bitmap->width, bitmap->height, PixelFormat.Bgra, PixelType.UnsignedInt8888Reversed, (IntPtr)bitmap->pixels);
+            // The frame fills the top-left corner of the 1024x1024 texture. Its first row is the top
+            // of the picture, so t = 0 goes to the top edge of the pixel-unit ortho.
+            float right = bitmap->width / 1024f;
+            float bottom = bitmap->height / 1024f;
+            GL.Begin(PrimitiveType.Quads);
+            GL.TexCoord2(0f, bottom);
+            GL.Vertex2(0, 0);
+            GL.TexCoord2(right, bottom);
+            GL.Vertex2(this.glControl.ClientSize.Width, 0);
+            GL.TexCoord2(right, 0f);
+            GL.Vertex2(this.glControl.ClientSize.Width, this.glControl.ClientSize.Height);
+            GL.TexCoord2(0f, 0f);
+            GL.Vertex2(0, this.glControl.ClientSize.Height);
+            GL.End();
+        }
+
         private void ProcessInputs()
         {
             // The stick is recentred to 128 every frame, so releasing the arrow keys returns it to
@@ -567,9 +587,11 @@ val = -128
             {
                 // The current game is shut down before the new ROM is loaded.
                 Emu.Shutdown();
-                // A result of zero or less means the load failed, and emuRunning stays as it was.
+                // A result of zero or less means the load failed, and nothing is left running, as
+                // after Power Off.
                 if (Emu.LoadRom(this.openFileDialog.FileName) <= 0)
                 {
+                    this.mnuPowerOff_Click(sender, e);
                     MessageBox.Show(this, "Error loading ROM", "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 }
                 else
