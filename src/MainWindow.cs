@@ -612,6 +612,17 @@ val = -128
             this.SetPaused(!this.emuPaused);
         }
 
+        private void mnuFastForward_Click(object sender, EventArgs e)
+        {
+            this.fastForward = !this.fastForward;
+        }
+
+        private void mnuFullscreen_Click(object sender, EventArgs e)
+        {
+            this.fullScreen = !this.fullScreen;
+            this.EnterFullscreen(this.fullScreen);
+        }
+
         private void mnuPowerOff_Click(object sender, EventArgs e)
         {
             Emu.Shutdown();
@@ -888,6 +899,7 @@ val = -128
             this.mnuFastForward.ShortcutKeyDisplayString = "Backspace";
             this.mnuFastForward.Size = new System.Drawing.Size(203, 22);
             this.mnuFastForward.Text = "Fast Forward";
+            this.mnuFastForward.Click += new System.EventHandler(this.mnuFastForward_Click);
             // 
             // toolStripMenuItem3
             // 
@@ -975,6 +987,7 @@ val = -128
             this.mnuFullscreen.ShortcutKeyDisplayString = "F11";
             this.mnuFullscreen.Size = new System.Drawing.Size(152, 22);
             this.mnuFullscreen.Text = "Fullscreen";
+            this.mnuFullscreen.Click += new System.EventHandler(this.mnuFullscreen_Click);
             // 
             // toolStripMenuItem4
             // 
