@@ -573,6 +573,8 @@ val = -128
             Application.SetCompatibleTextRenderingDefault(defaultValue: false);
             Application.Run(new MainWindow());
             Emu.Shutdown();
+            // This ends OpenTK's keyboard input thread, which would otherwise keep the process alive.
+            OpenTK.Toolkit.Init().Dispose();
         }
 
         private void mnuExit_Click(object sender, EventArgs e)
@@ -599,12 +601,16 @@ val = -128
                     this.emuRunning = true;
                 }
             }
+            // Under Mono a closed modal dialog leaves no control focused, so the GL surface takes
+            // the focus back for the Pause, Backspace and F11 keys.
+            this.glControl.Focus();
         }
 
         private void mnuAbout_Click(object sender, EventArgs e)
         {
             AboutWindow aboutWindow = new AboutWindow();
             aboutWindow.ShowDialog();
+            this.glControl.Focus();
         }
 
         private void mnuPause_Click(object sender, EventArgs e)
@@ -699,6 +705,7 @@ val = -128
         {
             PrefrencesWindow prefrencesWindow = new PrefrencesWindow(this.emuOptions.pif_path, this.emuOptions.state_path, this.emuOptions.save_path, this.emuOptions.cartdb_path);
             prefrencesWindow.ShowDialog();
+            this.glControl.Focus();
             // Paths change only when the dialog ends with OK.
             if (prefrencesWindow.DialogResult == DialogResult.OK)
             {
