@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using OpenTK.Graphics.OpenGL;
 using Xunit;
@@ -261,7 +262,9 @@ namespace Larper64.Tests
                     ((Button)Find(dialog, "btnOK")).PerformClick();
                 });
                 session.Click("Help", "About");
-                Assert.Equal("About Larper64 Version " + Application.ProductVersion, shown);
+                // Application.ProductVersion is the program's own when Larper64.exe is what runs.
+                string version = typeof(MainWindow).Assembly.GetCustomAttributes(typeof(AssemblyInformationalVersionAttribute), false).OfType<AssemblyInformationalVersionAttribute>().Single().InformationalVersion;
+                Assert.Equal("About Larper64 Version " + version, shown);
                 Assert.Empty(Application.OpenForms.OfType<AboutWindow>());
             }
         }
