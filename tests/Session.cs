@@ -123,20 +123,21 @@ namespace Larper64.Tests
                 context.ExitThread();
             };
             timer.Start();
-            bool done = false;
             string window = this.window.Handle.ToString();
-            Thread input = new Thread(() =>
+            using (ManualResetEvent done = new ManualResetEvent(false))
             {
-                while (!done)
+                Thread input = new Thread(() =>
                 {
-                    Thread.Sleep(50);
-                    Xdotool("key --window " + window + " shift");
-                }
-            });
-            input.Start();
-            Application.Run(context);
-            done = true;
-            input.Join();
+                    while (!done.WaitOne(50))
+                    {
+                        Xdotool("key --window " + window + " shift");
+                    }
+                });
+                input.Start();
+                Application.Run(context);
+                done.Set();
+                input.Join();
+            }
         }
 
         /// <summary>
