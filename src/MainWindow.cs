@@ -369,18 +369,18 @@ val = -128
 
         private void glControl_Resize(object sender, EventArgs e)
         {
-            GLControl gLControl = sender as GLControl;
+            GLControl control = sender as GLControl;
             // A minimized control reports height 0. Ortho with equal bottom and top is invalid, so
             // the height is forced to 1.
-            if (gLControl.ClientSize.Height == 0)
+            if (control.ClientSize.Height == 0)
             {
-                gLControl.ClientSize = new Size(gLControl.ClientSize.Width, 1);
+                control.ClientSize = new Size(control.ClientSize.Width, 1);
             }
             GL.MatrixMode(MatrixMode.Projection);
             GL.LoadIdentity();
             // This sets up pixel units with the origin at the bottom-left corner.
-            GL.Ortho(0.0, (double)gLControl.ClientSize.Width, 0.0, (double)gLControl.ClientSize.Height, -1.0, 1.0);
-            GL.Viewport(0, 0, base.ClientSize.Width, gLControl.ClientSize.Height);
+            GL.Ortho(0.0, (double)control.ClientSize.Width, 0.0, (double)control.ClientSize.Height, -1.0, 1.0);
+            GL.Viewport(0, 0, base.ClientSize.Width, control.ClientSize.Height);
             GL.MatrixMode(MatrixMode.Modelview);
             GL.LoadIdentity();
             clearScreen = 1;
@@ -477,19 +477,19 @@ val = -128
             }
         }
 
-        private unsafe void UpdateAudio(Emu.Sound* s)
+        private unsafe void UpdateAudio(Emu.Sound* sound)
         {
-            int val = 0;
-            int num = 0;
+            int processed = 0;
+            int buffer = 0;
             // This loop busy-waits until fewer than 3 buffers are queued, which paces emulation to
             // audio playback. Fast forward skips the wait.
             while (true)
             {
-                AL.GetSource(this.audioSource, ALGetSourcei.BuffersProcessed, out val);
-                while (val-- > 0)
+                AL.GetSource(this.audioSource, ALGetSourcei.BuffersProcessed, out processed);
+                while (processed-- > 0)
                 {
-                    AL.SourceUnqueueBuffers(this.audioSource, 1, ref num);
-                    AL.DeleteBuffer(num);
+                    AL.SourceUnqueueBuffers(this.audioSource, 1, ref buffer);
+                    AL.DeleteBuffer(buffer);
                     this.queueLength--;
                 }
                 if (this.queueLength < 3 || this.fastForward)
@@ -505,11 +505,11 @@ val = -128
                 {
                     // buffer_size counts 16-bit samples, and each int packs two of them.
                     // buffer_size must not exceed 1764 (882 * 2) or audioBuffer overflows.
-                    for (int i = 0; i < s->buffer_size / 2; i++)
+                    for (int i = 0; i < sound->buffer_size / 2; i++)
                     {
-                        this.audioBuffer[i] = s->sound_buffer[i];
+                        this.audioBuffer[i] = sound->sound_buffer[i];
                         // The emulator's sound buffer is left zeroed after each copy.
-                        s->sound_buffer[i] = 0;
+                        sound->sound_buffer[i] = 0;
                     }
                 }
                 else
@@ -518,11 +518,11 @@ val = -128
                     // pacing frames.
                     Array.Clear(this.audioBuffer, 0, this.audioBuffer.Length);
                 }
-                num = AL.GenBuffer();
+                buffer = AL.GenBuffer();
                 // The size is in bytes. For example, buffer_size 1764 gives 3528 bytes, which is
                 // 882 stereo frames, or 20 ms at 44100 Hz.
-                AL.BufferData(num, ALFormat.Stereo16, this.audioBuffer, s->buffer_size * 2, 44100);
-                AL.SourceQueueBuffer(this.audioSource, num);
+                AL.BufferData(buffer, ALFormat.Stereo16, this.audioBuffer, sound->buffer_size * 2, 44100);
+                AL.SourceQueueBuffer(this.audioSource, buffer);
                 this.queueLength++;
             }
             // An OpenAL source stops once it runs out of buffers. This restarts it after an
