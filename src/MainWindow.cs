@@ -274,10 +274,9 @@ val = -128
             GL.ClearColor(Color.Black);
             this.texture = GL.GenTexture();
             GL.BindTexture(TextureTarget.Texture2D, this.texture);
-            // 9729 is GL_LINEAR, which matches the Bilinear filter. 9728, used for Point, is
-            // GL_NEAREST.
-            GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureMinFilter, 9729);
-            GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureMagFilter, 9729);
+            // Linear filtering matches the Bilinear filter; Point uses Nearest.
+            GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureMinFilter, (int)TextureMinFilter.Linear);
+            GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureMagFilter, (int)TextureMagFilter.Linear);
             // Storage is allocated once with no pixel data. Later uploads must fit within
             // 1024x1024.
             GL.TexImage2D(TextureTarget.Texture2D, 0, PixelInternalFormat.Rgba8, 1024, 1024, 0, PixelFormat.Bgra, PixelType.UnsignedInt8888Reversed, IntPtr.Zero);
@@ -643,8 +642,8 @@ val = -128
         {
             this.SetMenuCheckMark(sender);
             GL.BindTexture(TextureTarget.Texture2D, this.texture);
-            GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureMinFilter, 9728);
-            GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureMagFilter, 9728);
+            GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureMinFilter, (int)TextureMinFilter.Nearest);
+            GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureMagFilter, (int)TextureMagFilter.Nearest);
             this.videoFilter = VideoFilter.Point;
             Config.Set("VideoFilter", this.videoFilter.ToString());
         }
@@ -653,8 +652,8 @@ val = -128
         {
             this.SetMenuCheckMark(sender);
             GL.BindTexture(TextureTarget.Texture2D, this.texture);
-            GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureMinFilter, 9729);
-            GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureMagFilter, 9729);
+            GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureMinFilter, (int)TextureMinFilter.Linear);
+            GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureMagFilter, (int)TextureMagFilter.Linear);
             this.videoFilter = VideoFilter.Bilinear;
             Config.Set("VideoFilter", this.videoFilter.ToString());
         }
