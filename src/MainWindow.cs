@@ -237,7 +237,7 @@ val = -128
             this.SetWindowSize(windowSizeItem, this.windowScale);
             // Default paths are relative to the current working directory, not the executable's
             // folder.
-            string path = System.IO.Path.GetFullPath(".");
+            string path = Path.GetFullPath(".");
             this.emuOptions.pif_path = Config.Get("PifPath", path + "/pifdata.bin");
             this.emuOptions.state_path = Config.Get("StatePath", path + "/States");
             this.emuOptions.save_path = Config.Get("SavePath", path + "/Saves");
@@ -284,7 +284,6 @@ val = -128
             this.glControl_Resize(this.glControl, EventArgs.Empty);
             // null opens the default output device.
             this.audioDevice = Alc.OpenDevice(null);
-            _ = this.audioDevice;
             this.audioContext = Alc.CreateContext(this.audioDevice, (int[])null);
             Alc.MakeContextCurrent(this.audioContext);
             this.audioSource = AL.GenSource();
@@ -309,16 +308,16 @@ val = -128
         {
             if (enter)
             {
-                base.TopMost = true;
-                base.FormBorderStyle = FormBorderStyle.None;
-                base.WindowState = FormWindowState.Maximized;
+                this.TopMost = true;
+                this.FormBorderStyle = FormBorderStyle.None;
+                this.WindowState = FormWindowState.Maximized;
                 this.mnuMain.Hide();
             }
             else
             {
-                base.TopMost = false;
-                base.FormBorderStyle = FormBorderStyle.Sizable;
-                base.WindowState = FormWindowState.Normal;
+                this.TopMost = false;
+                this.FormBorderStyle = FormBorderStyle.Sizable;
+                this.WindowState = FormWindowState.Normal;
                 this.mnuMain.Show();
             }
         }
@@ -378,8 +377,8 @@ val = -128
             GL.MatrixMode(MatrixMode.Projection);
             GL.LoadIdentity();
             // This sets up pixel units with the origin at the bottom-left corner.
-            GL.Ortho(0.0, (double)control.ClientSize.Width, 0.0, (double)control.ClientSize.Height, -1.0, 1.0);
-            GL.Viewport(0, 0, base.ClientSize.Width, control.ClientSize.Height);
+            GL.Ortho(0.0, control.ClientSize.Width, 0.0, control.ClientSize.Height, -1.0, 1.0);
+            GL.Viewport(0, 0, this.ClientSize.Width, control.ClientSize.Height);
             GL.MatrixMode(MatrixMode.Modelview);
             GL.LoadIdentity();
             clearScreen = 1;
@@ -558,7 +557,7 @@ val = -128
             this.SetMenuCheckMark(sender);
             // The menu strip's height is added above the 320x240 multiple. For example, scale 2
             // with the panel at 24 gives 640 x 504.
-            base.ClientSize = new Size(320 * scale, 240 * scale + this.pnlGL.Top);
+            this.ClientSize = new Size(320 * scale, 240 * scale + this.pnlGL.Top);
             Config.Set("WindowSize", scale.ToString());
         }
 
@@ -569,7 +568,7 @@ val = -128
             // loop ends.
             Emu.Initialize();
             Application.EnableVisualStyles();
-            Application.SetCompatibleTextRenderingDefault(defaultValue: false);
+            Application.SetCompatibleTextRenderingDefault(false);
             Application.Run(new MainWindow());
             Emu.Shutdown();
             // This ends OpenTK's keyboard input thread, which would otherwise keep the process alive.
