@@ -10,7 +10,7 @@ using Xunit;
 namespace Larper64.Tests
 {
     [Collection("Program")]
-    public class JobTests
+    public class MainWindowTests
     {
         private static string MakeRom()
         {
