@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using OpenTK.Audio.OpenAL;
 using OpenTK.Graphics.OpenGL;
 using Xunit;
 
@@ -130,6 +131,8 @@ namespace Larper64.Tests
             using (Session session = new Session())
             {
                 session.LoadRom(MakeRom());
+                // Sound at a twentieth of its speed keeps paced frames few however fast the machine renders.
+                AL.Source(session.Field<int>("audioSource"), ALSourcef.Pitch, 0.05f);
                 int start = Session.CoreField<int>("frameCount");
                 session.RunFor(1000);
                 int paced = Session.CoreField<int>("frameCount") - start;
